@@ -73,6 +73,7 @@ namespace GALREVAN.SMSService.Business
             // The number is normalized before anything is sent, so a bad number throws here and no
             // request goes out.
             phoneNumber = ConvertPhoneNumber(phoneNumber);
+            var request = new HttpRequestMessage(_setting.Method, url);
             if (_setting.Headers != null)
             {
                 foreach (var header in _setting.Headers)
@@ -80,12 +81,9 @@ namespace GALREVAN.SMSService.Business
                     // Each entry must be "Name:Value". A value that itself contains ':' is cut off
                     // at that colon, and an entry with no colon throws.
                     var parts = header.Split(':');
-                    // This changes the shared client's default headers, so every call adds the
-                    // same headers again.
-                    _httpClient.DefaultRequestHeaders.Add(parts[0], parts[1]);
+                    request.Headers.Add(parts[0], parts[1]);
                 }
             }
-            var request = new HttpRequestMessage(_setting.Method, url);
             if (!String.IsNullOrEmpty(_setting.Payload))
             {
                 // Placeholders are replaced with plain text and no escaping is applied for the

@@ -23,6 +23,12 @@ namespace GALREVAN.SMSService.Business
             // Get returns null when the section is absent, and that null is then registered as the
             // singleton.
             var settings = configuration.GetSection("SMSSettings").Get<SMSSettings>();
+            // The binder cannot make an HttpMethod from a string, so Method is read by hand.
+            var method = configuration["SMSSettings:Method"];
+            if (settings != null && method != null)
+            {
+                settings.Method = new HttpMethod(method);
+            }
             services.AddSingleton(typeof(SMSSettings), settings);
             services.AddSingleton<ISMSService, SMSService>();
             return services;
