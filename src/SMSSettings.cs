@@ -3,8 +3,7 @@ using System.Net.Http;
 public class SMSSettings
 {
     /// <summary>
-    /// Default gateway URL; the num and msg placeholders in it are left as written, since only the
-    /// payload gets values substituted in.
+    /// Default gateway URL; the num and msg placeholders in it are filled in, escaped for a URL.
     /// </summary>
     public string Url { get; set; } = "https://smsgw.example//agent/send-sms?num=$ctx.num&msg=$ctx.msg";
     public HttpMethod Method { get; set; } = HttpMethod.Get;

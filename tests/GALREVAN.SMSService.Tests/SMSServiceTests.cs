@@ -90,6 +90,19 @@ namespace GALREVAN.SMSService.Tests
             var (accented, accentedBody) = handler.Sent[1];
             Assert.Equal("http://tempuri.org/SendSMS_TV", Assert.Single(accented.Headers.GetValues("SOAPAction")));
             Assert.Contains("<tem:SendSMS_TV>", accentedBody);
+            await Build(handler, true, ("Appname", "app1")).SendAsync("84912345678", "Hi");
+            Assert.Equal("https://wssms.vishipel.vn/SMSService.asmx", handler.Sent[2].Request.RequestUri.AbsoluteUri);
+        }
+
+        [Fact]
+        public async Task GenericGatewayFillsTheDefaultUrlAndEscapesThePayload()
+        {
+            var handler = new CapturingHandler();
+            var sms = Build(handler, false, ("Payload", "{\"text\":\"$ctx.msg\"}"));
+            Assert.True(await sms.SendAsync("0912345678", "Say \"hi\""));
+            var (request, body) = Assert.Single(handler.Sent);
+            Assert.Equal("https://smsgw.example//agent/send-sms?num=84912345678&msg=Say%20%22hi%22", request.RequestUri.AbsoluteUri);
+            Assert.Equal("{\"text\":\"Say \\\"hi\\\"\"}", body);
         }
 
         [Theory]

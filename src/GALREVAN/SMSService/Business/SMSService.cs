@@ -1,6 +1,9 @@
 using GALREVAN.Framework.Constants.Constants;
 using System.Net;
+using System.Security;
 using System.Text;
+using System.Text.Encodings.Web;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using static GALREVAN.Framework.Constants.Constants.AppConstants;
 using static GALREVAN.Framework.Constants.Constants.UserConstants;
@@ -57,6 +60,27 @@ namespace GALREVAN.SMSService.Business
             throw new ArgumentException("Invalid phone number");
         }
         /// <summary>
+        /// Escapes a value for the payload's content type, so that it stays one value of the
+        /// JSON, XML or form data that it is placed in. Other content types take it as it is.
+        /// </summary>
+        protected string EscapeForPayload(string value)
+        {
+            var contentType = _setting.ContentType ?? "";
+            if (contentType.Contains("json"))
+            {
+                return JsonEncodedText.Encode(value, JavaScriptEncoder.UnsafeRelaxedJsonEscaping).ToString();
+            }
+            if (contentType.Contains("xml"))
+            {
+                return SecurityElement.Escape(value);
+            }
+            if (contentType.Contains("x-www-form-urlencoded"))
+            {
+                return Uri.EscapeDataString(value);
+            }
+            return value;
+        }
+        /// <summary>
         /// Sends as the root app and the administrator.
         /// </summary>
         public virtual async Task<bool> SendAsync(string phoneNumber, string message)
@@ -73,27 +97,27 @@ namespace GALREVAN.SMSService.Business
             // The number is normalized before anything is sent, so a bad number throws here and no
             // request goes out.
             phoneNumber = ConvertPhoneNumber(phoneNumber);
+            url = url.Replace("$ctx.num", Uri.EscapeDataString(phoneNumber)).Replace("$ctx.msg", Uri.EscapeDataString(message));
             var request = new HttpRequestMessage(_setting.Method, url);
             if (_setting.Headers != null)
             {
                 foreach (var header in _setting.Headers)
                 {
-                    // Each entry must be "Name:Value". A value that itself contains ':' is cut off
-                    // at that colon, and an entry with no colon throws.
-                    var parts = header.Split(':');
+                    // Each entry must be "Name:Value". The value may itself contain ':', and an
+                    // entry with no colon throws.
+                    var parts = header.Split(':', 2);
                     request.Headers.Add(parts[0], parts[1]);
                 }
             }
             if (!String.IsNullOrEmpty(_setting.Payload))
             {
-                // Placeholders are replaced with plain text and no escaping is applied for the
-                // content type.
+                // The message and the phone number are escaped for the content type.
                 StringContent content = new StringContent(
                     _setting.Payload
                     .Replace("$ctx.applicationId", applicationId.ToString())
-                    .Replace("$ctx.applicationId", applicationId.ToString())
-                    .Replace("$ctx.msg", message)
-                    .Replace("$ctx.phone", phoneNumber),
+                    .Replace("$ctx.actorId", actorId.ToString())
+                    .Replace("$ctx.msg", EscapeForPayload(message))
+                    .Replace("$ctx.phone", EscapeForPayload(phoneNumber)),
                     Encoding.UTF8, 
                     _setting.ContentType);
                 request.Content = content;

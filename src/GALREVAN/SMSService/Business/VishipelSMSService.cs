@@ -31,9 +31,9 @@ namespace GALREVAN.SMSService.Business
         public override async Task<bool> SendAsync(Guid applicationId, Guid actorId, string phoneNumber, string message)
         {
             phoneNumber = ConvertPhoneNumber(phoneNumber);
-            // The URL comes from the base settings, which are bound from the same section as the
-            // derived settings.
-            string url = _setting.Url;
+            // The URL comes from the derived settings, so that the provider's own URL is used when
+            // the section has none.
+            string url = _vishipelSmsSetting.Url;
             var request = new HttpRequestMessage(HttpMethod.Post, url);
             string action = "SendSMS";
             // Text with an accented letter goes to the provider's Unicode action. Everything else
@@ -44,9 +44,8 @@ namespace GALREVAN.SMSService.Business
             }
             // The SOAPAction header must name the same action as the element in the body.
             request.Headers.Add("SOAPAction", "http://tempuri.org/" + action);
-            // Only the message is XML-escaped. Appname, Password and the phone number are placed
-            // into the XML as they are.
-            var payload = $"<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n        <soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"http://tempuri.org/\">\r\n           <soapenv:Header>\r\n              <tem:AuthHeader>\r\n                 <tem:Appname>{_vishipelSmsSetting.Appname}</tem:Appname> \r\n                 <tem:Password>{_vishipelSmsSetting.Password}</tem:Password>\r\n              </tem:AuthHeader>\r\n           </soapenv:Header>\r\n           <soapenv:Body>\r\n              <tem:{action}> \r\n                 <tem:username>{actorId.ToString()}</tem:username> \r\n                 <tem:mobile>{phoneNumber}</tem:mobile> \r\n                 <tem:smscontent>{SecurityElement.Escape(message)}</tem:smscontent>\r\n              </tem:{action}>\r\n           </soapenv:Body>\r\n        </soapenv:Envelope>";
+            // Appname, Password, the phone number and the message are XML-escaped.
+            var payload = $"<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n        <soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:tem=\"http://tempuri.org/\">\r\n           <soapenv:Header>\r\n              <tem:AuthHeader>\r\n                 <tem:Appname>{SecurityElement.Escape(_vishipelSmsSetting.Appname)}</tem:Appname> \r\n                 <tem:Password>{SecurityElement.Escape(_vishipelSmsSetting.Password)}</tem:Password>\r\n              </tem:AuthHeader>\r\n           </soapenv:Header>\r\n           <soapenv:Body>\r\n              <tem:{action}> \r\n                 <tem:username>{actorId.ToString()}</tem:username> \r\n                 <tem:mobile>{SecurityElement.Escape(phoneNumber)}</tem:mobile> \r\n                 <tem:smscontent>{SecurityElement.Escape(message)}</tem:smscontent>\r\n              </tem:{action}>\r\n           </soapenv:Body>\r\n        </soapenv:Envelope>";
             request.Content = new StringContent(
                     payload,
                     Encoding.UTF8,
