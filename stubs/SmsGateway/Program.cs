@@ -14,11 +14,7 @@ app.Run(async context =>
     var body = new MemoryStream();
     await request.Body.CopyToAsync(body);
     var block = new StringBuilder($"{request.Method} {request.Path}{request.QueryString}\n");
-    if (request.Headers.TryGetValue("SOAPAction", out var action))
-    {
-        block.Append($"SOAPAction: {action}\n");
-    }
-    foreach (var header in request.Headers.Where(h => !h.Key.Equals("SOAPAction", StringComparison.OrdinalIgnoreCase)))
+    foreach (var header in request.Headers)
     {
         block.Append($"{header.Key}: {header.Value}\n");
     }
