@@ -123,9 +123,9 @@ namespace GALREVAN.SMSService.Business
                 request.Content = content;
             }
             var response = await _httpClient.SendAsync(request);
-            var content1 = await response.Content.ReadAsStringAsync();
+            var responseBody = await response.Content.ReadAsStringAsync();
             Console.WriteLine($"Response status code: {response.StatusCode}");
-            Console.WriteLine("Response body: " + content1);
+            Console.WriteLine("Response body: " + responseBody);
             // Only 200 counts as success. Other 2xx codes return false.
             return response.StatusCode == HttpStatusCode.OK;
         }
